@@ -41,8 +41,8 @@ namespace OggVorbis.Interop
         {
             if (IsInvalid)
                 throw new ObjectDisposedException("Comment");
-            // Key and value are sent as UTF-8 byte arrays; a null key or value throws in GetBytes.
-            _vorbis.vorbis_comment_add_tag(this, Encoding.UTF8.GetBytes(key), Encoding.UTF8.GetBytes(value));
+            // Key and value are sent as NUL-terminated UTF-8 byte arrays.
+            _vorbis.vorbis_comment_add_tag(this, Encoding.UTF8.GetBytes(key + "\0"), Encoding.UTF8.GetBytes(value + "\0"));
         }
 
         /// <summary>

@@ -15,12 +15,12 @@ namespace OggVorbis.Interop
         public int Version { get { return QueryInfo().version; } }
         public int Channels { get { return QueryInfo().channels; } }
 
-        public int Rate { get { return QueryInfo().rate; } }
+        public int Rate { get { return (int)QueryInfo().rate; } }
 
-        public int BitrateUpper { get { return QueryInfo().bitrate_upper; } }
-        public int BitrateNominal { get { return QueryInfo().bitrate_nominal; } }
-        public int BitrateLower { get { return QueryInfo().bitrate_lower; } }
-        public int BitrateWindow { get { return QueryInfo().bitrate_window; } }
+        public int BitrateUpper { get { return (int)QueryInfo().bitrate_upper; } }
+        public int BitrateNominal { get { return (int)QueryInfo().bitrate_nominal; } }
+        public int BitrateLower { get { return (int)QueryInfo().bitrate_lower; } }
+        public int BitrateWindow { get { return (int)QueryInfo().bitrate_window; } }
 
         public VorbisInfo(IVorbis vorbis)
             : base(true)

@@ -25,16 +25,16 @@ namespace OggVorbis.Interop
 
         /// <summary>
         /// Byte sizes of the native state structures, used to allocate unmanaged memory for them;
-        /// each must be at least the native struct size for the loaded build.
+        /// each must be at least the native struct size for the loaded build (LP64: C long is 64 bits).
         /// </summary>
-        public const int OggStreamStateSize = 378;
-        public const int OggSyncStateSize = 40;
+        public const int OggStreamStateSize = 408;
+        public const int OggSyncStateSize = 32;
         public const int OggPageSize = 32;
-        public const int OggPacketSize = 44;
-        public const int VorbisInfoSize = 44;
-        public const int VorbisCommentSize = 36;
-        public const int VorbisDspStateSize = 128;
-        public const int VorbisBlockSize = 144;
+        public const int OggPacketSize = 48;
+        public const int VorbisInfoSize = 56;
+        public const int VorbisCommentSize = 32;
+        public const int VorbisDspStateSize = 144;
+        public const int VorbisBlockSize = 192;
 
         internal static IOgg DefaultOgg { get; private set; }
         internal static IVorbis DefaultVorbis { get; private set; }
@@ -71,11 +71,11 @@ namespace OggVorbis.Interop
         {
             public int version;
             public int channels;
-            public int rate;
-            public int bitrate_upper;
-            public int bitrate_nominal;
-            public int bitrate_lower;
-            public int bitrate_window;
+            public long rate;
+            public long bitrate_upper;
+            public long bitrate_nominal;
+            public long bitrate_lower;
+            public long bitrate_window;
             /// <summary>
             /// Kept private and last so the managed layout matches the native struct size when it
             /// is copied out with PtrToStructure.
