@@ -449,9 +449,9 @@ namespace Pribenix.MicroRecorder
         {
             try
             {
-                var streamRecordName = string.Format("Recordings\\{0:yyyy.MM.dd}-{1:000000}-{2:0000}-stream.ogg", DateTime.Now,
+                var streamRecordName = Path.Combine("Recordings", string.Format("{0:yyyy.MM.dd}-{1:000000}-{2:0000}-stream.ogg", DateTime.Now,
                     int.Parse(StationCode),
-                    int.Parse(AudCode));
+                    int.Parse(AudCode)));
                 // This is a relative path, so it resolves against the current directory, while the
                 // rename in RecordStopped uses Application.StartupPath. The two only match when
                 // the program runs from its own folder.

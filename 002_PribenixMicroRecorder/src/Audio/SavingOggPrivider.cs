@@ -16,7 +16,7 @@ namespace Pribenix.MicroRecorder.Audio
         public SavingOggPrivider(IWaveProvider sourceWaveProvider, string wavFilePath)
         {
             this.sourceWaveProvider = sourceWaveProvider;
-            this.writer = new VorbisFileWriter(wavFilePath, sourceWaveProvider.WaveFormat, stopOnDispose:false);
+            this.writer = new VorbisFileWriter(wavFilePath, sourceWaveProvider.WaveFormat, continueFromEnd:false);
         }
 
         public int Read(byte[] buffer, int offset, int count)

@@ -129,7 +129,7 @@ namespace Pribenix.MicroRecorder.Controllers
 
         public void StartRecord()
         {
-            waveFile = new VorbisFileWriter(_recordFile, _vFormat, stopOnDispose:false);
+            waveFile = new VorbisFileWriter(_recordFile, _vFormat, continueFromEnd:false);
 
             waveSource?.StartRecording();
             // "answer1.ogg" gives "answer1.wd"; Replace changes every ".ogg" in the path.
