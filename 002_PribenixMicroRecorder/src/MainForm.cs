@@ -607,9 +607,7 @@ namespace Pribenix.MicroRecorder
                 {
                     return;
                 }
-                // The next recorder is started both from the Disposed handler and by the call
-                // below, so this branch runs InitNewRecorder twice.
-                _currentPlayerControl.Disposed += (s, e) => InitNewRecorder();
+                // Disposing finishes and saves the recording; the call below starts the next one.
                 _currentPlayerControl.Dispose();
             }
             InitNewRecorder();

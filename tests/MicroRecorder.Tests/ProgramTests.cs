@@ -9,7 +9,6 @@ using Xunit;
 
 namespace MicroRecorder.Tests
 {
-    [Collection("forms")]
     public class ProgramTests
     {
         [Fact]
@@ -42,7 +41,7 @@ namespace MicroRecorder.Tests
         /// Opens the main window with codes saved. A failing test leaves the window in player
         /// mode, so that closing it asks nothing.
         /// </summary>
-        static void WithForm(bool streamOnly, Action<MainForm> body)
+        internal static void WithForm(bool streamOnly, Action<MainForm> body)
         {
             Settings.Default.StationCode = "000123";
             Settings.Default.AuditorumCode = "0045";
@@ -61,10 +60,10 @@ namespace MicroRecorder.Tests
         }
 
         /// <summary>Begin recording: the device dialog skips its test, as an earlier one exists.</summary>
-        static void BeginRecording(MainForm form)
+        internal static void BeginRecording(MainForm form)
         {
             Ui.MakeOgg(Path.Combine(Ui.Recordings, "testRecord.ogg"), 1);
-            using (var dialogs = new Dialogs(new Form[] { form }, Ui.Later(d => Ui.Click(d, "btSaveAndBegin")), DialogResult.Yes))
+            using (var dialogs = new Dialogs(Ui.Later(d => Ui.Click(d, "btSaveAndBegin")), DialogResult.Yes))
             {
                 Ui.Click(form, "btBeginExam");
                 Assert.True(dialogs.Done);
@@ -72,9 +71,9 @@ namespace MicroRecorder.Tests
             }
         }
 
-        static void EndRecording(MainForm form)
+        internal static void EndRecording(MainForm form)
         {
-            using (var dialogs = new Dialogs(new Form[] { form }, DialogResult.Yes))
+            using (var dialogs = new Dialogs(DialogResult.Yes))
             {
                 Ui.Click(form, "btBeginExam");
                 Assert.StartsWith("Вы уверены, что хотите завершить", dialogs.Shown.Single());
@@ -112,6 +111,155 @@ namespace MicroRecorder.Tests
                     Assert.InRange(audio.Length / 44100.0, 1.8, 2.6);
                     Assert.InRange(Ui.Frequency(audio, 44100), 590, 610);
                     Assert.Single(Ui.Get<FlowLayoutPanel>(form, "flpRecordedStuds").Controls);
+                });
+            });
+        }
+    
+        [Fact]
+        public void P2_CodesAreDigitsOnlySavedZeroPaddedAndLocked()
+        {
+            Ui.Run(() =>
+            {
+                Ui.Prepare();
+                Settings.Default.StationCode = Settings.Default.AuditorumCode = "";
+                var form = new MainForm();
+                form.Show();
+                try
+                {
+                    var station = Ui.Get<TextBox>(form, "tbStationCode");
+                    var room = Ui.Get<TextBox>(form, "tbAuditoriumCode");
+                    var begin = Ui.Get<Button>(form, "btBeginExam");
+                    Assert.False(begin.Enabled);
+                    Func<TextBox, char, bool> refused = (box, key) =>
+                    {
+                        var press = new KeyPressEventArgs(key);
+                        Ui.Call(form, "NumbersKeyPress", box, press);
+                        return press.Handled;
+                    };
+                    Assert.True(refused(station, 'a'));
+                    Assert.False(refused(station, '7'));
+                    station.Text = "123456";
+                    Assert.True(refused(station, '7'));
+                    Assert.False(refused(station, '\b'));
+                    room.Text = "123";
+                    Assert.False(refused(room, '4'));
+                    room.Text = "1234";
+                    Assert.True(refused(room, '5'));
+
+                    station.Text = "";
+                    using (var dialogs = new Dialogs(DialogResult.OK))
+                    {
+                        Ui.Click(form, "btSaveChange");
+                        Assert.Equal("Пожалуйста, заполните поля кода ОУ и аудитории", dialogs.Shown.Single());
+                    }
+                    Assert.True(station.Enabled);
+
+                    station.Text = "123";
+                    room.Text = "45";
+                    Ui.Click(form, "btSaveChange");
+                    Settings.Default.Reload();
+                    Assert.Equal("000123", Settings.Default.StationCode);
+                    Assert.Equal("0045", Settings.Default.AuditorumCode);
+                    Assert.False(station.Enabled || room.Enabled);
+                    Assert.True(begin.Enabled);
+                    Assert.Equal("Изменить", Ui.Get<Button>(form, "btSaveChange").Text);
+
+                    Ui.Click(form, "btSaveChange");
+                    Assert.True(station.Enabled && room.Enabled);
+                    Assert.False(begin.Enabled);
+                }
+                finally
+                {
+                    form.Dispose();
+                }
+            });
+        }
+
+        /// <summary>Picks the folder in the folder dialog and confirms it.</summary>
+        static Action<Form> ChooseFolder(string path)
+        {
+            return dialog =>
+            {
+                var browser = (FolderBrowserDialog)dialog.GetType().GetField("owner", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+                browser.SelectedPath = path;
+                dialog.DialogResult = DialogResult.OK;
+            };
+        }
+
+        static Dialogs Export(MainForm form, string menuItem, params object[] answers)
+        {
+            var dialogs = new Dialogs(answers);
+            Ui.Get<ToolStripMenuItem>(form, menuItem).PerformClick();
+            Ui.Pump(() => dialogs.Done);
+            Ui.Wait(200);
+            dialogs.Dispose();
+            return dialogs;
+        }
+
+        [Fact]
+        public void P8_ExportCopiesTheChosenKindIntoACodesFolder()
+        {
+            Ui.Run(() =>
+            {
+                Ui.Prepare();
+                var answer = "2019.02.13-000123-0045-000001.ogg";
+                var stream = "2019.02.13-000123-0045-stream-093000-101500.ogg";
+                File.WriteAllText(Path.Combine(Ui.Recordings, "testRecord.ogg"), "t");
+                var target = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid());
+                Directory.CreateDirectory(target);
+                WithForm(false, form =>
+                {
+                    var notDone = "Экспорт файлов не завершен";
+                    Assert.Equal(notDone, Export(form, "tsmiAllOggs", DialogResult.OK).Shown.Single());
+
+                    File.WriteAllText(Path.Combine(Ui.Recordings, answer), "a");
+                    File.WriteAllText(Path.Combine(Ui.Recordings, stream), "s");
+                    Assert.Equal(notDone, Export(form, "tsmiOnlyStreamOgg", DialogResult.Cancel, DialogResult.OK).Shown[1]);
+                    Assert.Equal(new[] { "DialogForm", "Невозможно сохранить файлы в их исходном расположении", notDone },
+                        Export(form, "tsmiOnlyAnswersOgg", ChooseFolder(Ui.Recordings), DialogResult.OK, DialogResult.OK).Shown);
+
+                    Assert.Equal("Экспорт файлов завершен", Export(form, "tsmiOnlyAnswersOgg", ChooseFolder(target), DialogResult.OK).Shown[1]);
+                    var folder = Path.Combine(target, "000123-0045");
+                    Assert.Equal(new[] { answer }, Directory.GetFiles(folder).Select(Path.GetFileName));
+
+                    Assert.StartsWith("В указанной папке уже существуют файлы экспорта", Export(form, "tsmiOnlyStreamOgg", ChooseFolder(target), DialogResult.No, DialogResult.OK).Shown[1]);
+                    Assert.Equal(new[] { answer }, Directory.GetFiles(folder).Select(Path.GetFileName));
+
+                    Export(form, "tsmiAllOggs", ChooseFolder(target), DialogResult.Yes, DialogResult.OK);
+                    Assert.Equal(new[] { answer, stream }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+                    Assert.Equal("s", File.ReadAllText(Path.Combine(folder, stream)));
+                });
+            });
+        }
+
+        [Fact]
+        public void P9_LostDeviceKeepsTheAudioAndSaysSo()
+        {
+            Ui.Run(() =>
+            {
+                var mic = Ui.Prepare(10, 600);
+                WithForm(true, form =>
+                {
+                    BeginRecording(form);
+                    Ui.Wait(1500);
+                    using (var dialogs = new Dialogs(DialogResult.OK))
+                    {
+                        File.Delete(mic);
+                        Ui.Pump(() => dialogs.Done);
+                        Assert.Equal("DriverMessage", dialogs.Shown.Single());
+                    }
+                    var stream = Directory.GetFiles(Ui.Recordings, "*-stream.ogg").Single();
+                    byte[] bytes;
+                    using (var file = new FileStream(stream, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        bytes = new byte[file.Length];
+                        file.Read(bytes, 0, bytes.Length);
+                    }
+                    File.WriteAllBytes(stream + ".copy", bytes);
+                    var audio = Ui.Decode(stream + ".copy");
+                    Assert.InRange(audio.Length / 44100.0, 1.0, 2.0);
+                    Assert.InRange(Ui.Frequency(audio, 44100), 590, 610);
+                    Ui.Get<Pribenix.MicroRecorder.Controllers.AudioRecorder>(form, "_streamRecorder").waveFile.Dispose();
                 });
             });
         }

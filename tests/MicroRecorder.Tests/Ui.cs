@@ -9,6 +9,8 @@ using System.Threading;
 using System.Windows.Forms;
 using NAudio.Wave;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MicroRecorder.Tests
 {
     /// <summary>
@@ -19,19 +21,35 @@ namespace MicroRecorder.Tests
     {
         public static readonly string Recordings = Path.Combine(Application.StartupPath, "Recordings");
 
-        /// <summary>Runs body on an STA thread with a Windows Forms synchronization context.</summary>
-        public static void Run(Action body)
+        static readonly System.Collections.Concurrent.BlockingCollection<Action> Jobs = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        /// <summary>
+        /// One STA thread with a Windows Forms synchronization context runs every test's forms, as
+        /// the program's Main thread does: Mono's Windows Forms keeps to the thread it began on.
+        /// </summary>
+        static Ui()
         {
-            Exception error = null;
             var thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                try { body(); }
-                catch (Exception e) { error = e; }
+                foreach (var job in Jobs.GetConsumingEnumerable()) job();
             });
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(60000)) throw new TimeoutException("UI thread did not finish");
+        }
+
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            Jobs.Add(() =>
+            {
+                try { body(); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            });
+            if (!done.Wait(120000)) throw new TimeoutException("UI thread did not finish");
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
@@ -88,12 +106,12 @@ namespace MicroRecorder.Tests
             return form => form.BeginInvoke((Action)(() => action(form)));
         }
 
-        public static void Pump(Func<bool> until, int timeoutMs = 15000)
+        public static void Pump(Func<bool> until, int timeoutMs = 15000, [System.Runtime.CompilerServices.CallerFilePath] string file = "", [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
             var clock = Stopwatch.StartNew();
             while (!until())
             {
-                if (clock.ElapsedMilliseconds > timeoutMs) throw new TimeoutException("condition not reached");
+                if (clock.ElapsedMilliseconds > timeoutMs) throw new TimeoutException(string.Format("condition at {0}:{1} not reached", Path.GetFileName(file), line));
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
@@ -132,12 +150,10 @@ namespace MicroRecorder.Tests
         readonly Queue<object> _answers;
         readonly HashSet<Form> _seen = new HashSet<Form>();
         readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 50 };
-        readonly Form[] _ignored;
         public readonly List<string> Shown = new List<string>();
 
-        public Dialogs(Form[] ignored, params object[] answers)
+        public Dialogs(params object[] answers)
         {
-            _ignored = ignored;
             _answers = new Queue<object>(answers);
             _timer.Tick += (s, e) => Answer();
             _timer.Start();
@@ -149,7 +165,7 @@ namespace MicroRecorder.Tests
         {
             foreach (var form in OpenForms())
             {
-                if (_ignored.Contains(form) || _seen.Contains(form) || !form.Visible || _answers.Count == 0) continue;
+                if (!form.Modal || _seen.Contains(form) || !form.Visible || _answers.Count == 0) continue;
                 _seen.Add(form);
                 var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 Shown.Add(text != null ? (string)text.GetValue(form) : form.GetType().Name);

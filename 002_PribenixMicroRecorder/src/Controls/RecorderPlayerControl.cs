@@ -143,7 +143,7 @@ namespace Pribenix.MicroRecorder.Controls
             _recorder = null;
             _state = PlayerState.Stopped;
             timer.Stop();
-            if (!IsDisposed)
+            if (!IsDisposed && !Disposing)
             {
                 LoadPlayer();
             }
