@@ -575,7 +575,9 @@ namespace Pribenix.MicroRecorder
                 btEndCurrentAndMoveToNext.Enabled = true;
                 // fileName here is the bare name built by InitNewRecorder, with no folder and no
                 // extension, so the ".ogg" is added under Recordings.
-                flpRecordedStuds.Controls.Add(new RecordedAnswerInList(Path.Combine(Application.StartupPath, "Recordings", fileName + ".ogg")));
+                var lbl = new RecordedAnswerInList(Path.Combine(Application.StartupPath, "Recordings", fileName + ".ogg"));
+                lbl.FileLinkClicked += LoadFileToPlay;
+                flpRecordedStuds.Controls.Add(lbl);
             };
             _currentPlayerControl.Disposed += (sender, args) =>
             {

@@ -209,6 +209,12 @@ namespace MicroRecorder.Tests
                     Assert.Null(Current(form));
                     Assert.Single(Directory.GetFiles(Ui.Recordings, "*-stream-*.ogg"));
                     Assert.Equal(2, Listed(form).Length);
+
+                    // After the session, an answer in the list plays.
+                    var link = Ui.Get<FlowLayoutPanel>(form, "flpRecordedStuds").Controls.Cast<LinkLabel>().First();
+                    Ui.Call(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0]));
+                    Assert.Equal(PlayerMode.Player, Current(form).PlayerMode);
+                    Assert.Equal("Запись ответа участника №000001", Ui.Get<Label>(form, "lblRecordNumberMain").Text);
                 });
             });
         }

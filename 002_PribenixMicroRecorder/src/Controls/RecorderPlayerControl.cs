@@ -113,6 +113,7 @@ namespace Pribenix.MicroRecorder.Controls
             pnlWaveform.SetRecordTimeInSeconds(seconds);
             pnlWaveform.DrawUpdateCursorPosition(0, true);
             lblTime.Text = FormatTime(TimeSpan.FromSeconds(seconds));
+            btRecord.Text = "Запись";
             btRecord.Enabled = false;
             btPlay.Text = "Воспроизвести";
             btPlay.Enabled = true;
