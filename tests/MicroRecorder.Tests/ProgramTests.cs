@@ -104,7 +104,11 @@ namespace MicroRecorder.Tests
                     Assert.Equal("Начать запись", Ui.Get<Button>(form, "btBeginExam").Text);
                     Assert.Empty(Ui.Get<Panel>(form, "pnlMainPlayerContainer").Controls);
                     var renamed = Directory.GetFiles(Ui.Recordings, "*-stream-*.ogg").Single();
-                    Assert.Equal(string.Format("{0}-{1:HHmmss}-{2:HHmmss}.ogg", Path.GetFileName(stream), started, ended).Length, Path.GetFileName(renamed).Length);
+                    // Renamed with its start and end times: "-stream-HHmmss-HHmmss".
+                    var times = System.Text.RegularExpressions.Regex.Match(Path.GetFileName(renamed), "^" + Path.GetFileName(stream) + "-(\\d{6})-(\\d{6})\\.ogg$");
+                    Assert.True(times.Success);
+                    Assert.InRange(DateTime.ParseExact(times.Groups[1].Value, "HHmmss", null).TimeOfDay, started.AddSeconds(-1).TimeOfDay, started.AddSeconds(1).TimeOfDay);
+                    Assert.InRange(DateTime.ParseExact(times.Groups[2].Value, "HHmmss", null).TimeOfDay, ended.AddSeconds(-2).TimeOfDay, ended.TimeOfDay);
                     var audio = Ui.Decode(renamed);
                     // One peak for every 2205 samples: about 20 a second.
                     Assert.InRange(new FileInfo(renamed.Replace(".ogg", ".wd")).Length, audio.Length / 2205 - 1, audio.Length / 2205);

@@ -18,8 +18,6 @@ namespace Pribenix.MicroRecorder.Controllers
         /// </summary>
         public event Action PlaybackStopped = () => { };
 
-        public bool IsPlaying => _waveOut != null && _waveOut.PlaybackState == PlaybackState.Playing;
-
         public WaveFormat WaveFormat { get; private set; }
 
         public TimeSpan StartPosition { get; set; }
