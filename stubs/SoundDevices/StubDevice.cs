@@ -26,6 +26,12 @@ namespace NAudio.Wave
             else context.Post(_ => action(), null);
         }
 
+        /// <summary>The bytes of whole frames in 100 ms of the format: one device buffer.</summary>
+        public static int BufferBytes(WaveFormat format)
+        {
+            return format.AverageBytesPerSecond / 10 / format.BlockAlign * format.BlockAlign;
+        }
+
         /// <summary>Waits until the given number of milliseconds has passed since the clock started.</summary>
         public static void WaitUntil(Stopwatch clock, long milliseconds)
         {

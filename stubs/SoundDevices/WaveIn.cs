@@ -90,7 +90,7 @@ namespace NAudio.Wave
                     reader = new WaveFileReader(file);
                     source = Convert(reader.ToSampleProvider(), format);
                 }
-                var bytesPerBuffer = format.AverageBytesPerSecond / 10 / format.BlockAlign * format.BlockAlign;
+                var bytesPerBuffer = StubDevice.BufferBytes(format);
                 var clock = Stopwatch.StartNew();
                 for (long n = 1; ; n++)
                 {

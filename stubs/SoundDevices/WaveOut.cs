@@ -81,7 +81,7 @@ namespace NAudio.Wave
             var format = _provider.WaveFormat;
             using (var speaker = OpenSpeaker(format))
             {
-                var buffer = new byte[format.AverageBytesPerSecond / 10 / format.BlockAlign * format.BlockAlign];
+                var buffer = new byte[StubDevice.BufferBytes(format)];
                 var clock = Stopwatch.StartNew();
                 for (long n = 1; ; n++)
                 {

@@ -30,7 +30,7 @@ namespace Pribenix.MicroRecorder.Controls
         /// <summary>
         /// The test recording, "Recordings/testRecord.ogg" beside the program.
         /// </summary>
-        public RecorderPlayerControl() : this(Path.Combine(RecordingsFolder, "testRecord.ogg"), true)
+        public RecorderPlayerControl() : this("testRecord")
         {
         }
 
@@ -39,14 +39,9 @@ namespace Pribenix.MicroRecorder.Controls
         /// "Recordings/fileName.ogg" beside the program.
         /// </summary>
         public RecorderPlayerControl(string fileName)
-            : this(File.Exists(fileName) ? fileName : Path.Combine(RecordingsFolder, fileName + ".ogg"), true)
-        {
-        }
-
-        RecorderPlayerControl(string filePath, bool _)
         {
             InitializeComponent();
-            _fileName = filePath;
+            _fileName = File.Exists(fileName) ? fileName : Path.Combine(RecordingsFolder, fileName + ".ogg");
             if (File.Exists(_fileName))
             {
                 LoadPlayer();
