@@ -169,11 +169,13 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		using (var fileWriter = new VorbisFileWriter(full, sourceProvider.WaveFormat, false)) {
 			var buffer = new byte[4096 * 4];
 		    // Loops until the provider returns 0 bytes. Each chunk passes through Write, which
-		    // converts it with the source's WaveFormat, also used as the writer's format.
-		    int read = sourceProvider.Read(buffer, 0, 4096);
+		    // converts it with the source's WaveFormat, also used as the writer's format. Each read
+		    // asks for whole frames, as 4096 bytes are no whole number of 3- or 6-byte frames.
+		    var count = 4096 - 4096 % sourceProvider.WaveFormat.BlockAlign;
+		    int read = sourceProvider.Read(buffer, 0, count);
 			while (read > 0) {
 				fileWriter.Write( buffer, 0, read );
-				read = sourceProvider.Read( buffer, 0, 4096 );
+				read = sourceProvider.Read( buffer, 0, count );
 			}
 		}
 	}

@@ -73,9 +73,12 @@ namespace OggVorbis.Tests
             var file = Path.GetTempFileName();
             try
             {
-                var pcm = new byte[8000 * 2];
-                new SampleConverter(new WaveFormat(8000, 16, 1)).ConvertSamples(Tone(8000, 1, 8000), pcm, 0, 8000);
-                VorbisFileWriter.CreateVorbisFile(file, new RawSourceWaveStream(new MemoryStream(pcm), new WaveFormat(8000, 16, 1)));
+                // A 24-bit mono WAV: a frame is 3 bytes, which 4096 does not divide.
+                var wav = new MemoryStream();
+                using (var wavWriter = new WaveFileWriter(wav, new WaveFormat(8000, 24, 1)))
+                    wavWriter.WriteSamples(Tone(8000, 1, 8000), 0, 8000);
+                using (var wavReader = new WaveFileReader(new MemoryStream(wav.ToArray())))
+                    VorbisFileWriter.CreateVorbisFile(file, wavReader);
                 using (var reader = new VorbisFileReader(file))
                     Assert.Equal(TimeSpan.FromSeconds(1), reader.TotalTime);
                 Assert.Throws<ArgumentException>(() => VorbisFileWriter.CreateVorbisFile(Path.Combine(file, "no", "x.ogg"), null));
