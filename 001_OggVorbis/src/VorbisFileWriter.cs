@@ -454,9 +454,10 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		// a flush. The FIFO count is in samples and is divided by Channels to get frames.
 		while (_fifo.Available >= _writeBuffer.Length)
 			WriteBuffer(_writeBuffer, _fifo.Read(_writeBuffer, 0, _writeBuffer.Length) / WaveFormat.Channels);
-		if (!flush)
+		// On flush the remainder is sent too, even if it is shorter than a block. An empty FIFO
+		// sends nothing: a write of 0 frames would end the stream, which only FinalizeRecord does.
+		if (!flush || _fifo.Available == 0)
 			return;
-		// On flush the remainder is sent too, even if it is shorter than a block.
 		WriteBuffer(_writeBuffer, _fifo.Read(_writeBuffer, 0, _writeBuffer.Length) / WaveFormat.Channels);
 	}
 

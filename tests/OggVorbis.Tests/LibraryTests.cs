@@ -42,8 +42,10 @@ namespace OggVorbis.Tests
                 {
                     var pcm = new byte[44100 * 4];
                     new SampleConverter(writer.WaveFormat).ConvertSamples(Tone(44100, 2, 44100), pcm, 0, 88200);
-                    writer.Write(pcm, 0, pcm.Length);
+                    // 43 whole 1024-frame blocks, a flush that leaves nothing in the FIFO, then the rest.
+                    writer.Write(pcm, 0, 43 * 1024 * 4);
                     writer.Flush();
+                    writer.Write(pcm, 43 * 1024 * 4, pcm.Length - 43 * 1024 * 4);
                     writer.FinalizeRecord();
                     Assert.Throws<InvalidOperationException>(() => writer.WriteSamples(new float[2], 0, 2));
                 }
