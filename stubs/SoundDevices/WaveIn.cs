@@ -88,7 +88,10 @@ namespace NAudio.Wave
                 if (file != null && File.Exists(file))
                 {
                     reader = new WaveFileReader(file);
-                    source = Convert(reader.ToSampleProvider(), format);
+                    // A WAVE_FORMAT_EXTENSIBLE file is read as the plain PCM or float format it stands for.
+                    var extensible = reader.WaveFormat as WaveFormatExtensible;
+                    WaveStream wav = extensible == null ? reader : new RawSourceWaveStream(reader, extensible.ToStandardWaveFormat());
+                    source = Convert(wav.ToSampleProvider(), format);
                 }
                 var bytesPerBuffer = StubDevice.BufferBytes(format);
                 var clock = Stopwatch.StartNew();
