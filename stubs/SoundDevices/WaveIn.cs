@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using NAudio.Wave.SampleProviders;
 
@@ -89,9 +90,11 @@ namespace NAudio.Wave
                 {
                     reader = new WaveFileReader(file);
                     // A WAVE_FORMAT_EXTENSIBLE file is read as the plain PCM or float format it stands for.
-                    var extensible = reader.WaveFormat as WaveFormatExtensible;
-                    WaveStream wav = extensible == null ? reader : new RawSourceWaveStream(reader, extensible.ToStandardWaveFormat());
-                    source = Convert(wav.ToSampleProvider(), format);
+                    // The reader keeps that format as extra data; marshalling makes it a WaveFormatExtensible.
+                    var pointer = WaveFormat.MarshalToPtr(reader.WaveFormat);
+                    var standard = WaveFormat.MarshalFromPtr(pointer).AsStandardWaveFormat();
+                    Marshal.FreeHGlobal(pointer);
+                    source = Convert(new RawSourceWaveStream(reader, standard).ToSampleProvider(), format);
                 }
                 var bytesPerBuffer = StubDevice.BufferBytes(format);
                 var clock = Stopwatch.StartNew();
