@@ -31,7 +31,16 @@ namespace OggVorbis
         public VorbisFileReader(Stream inputStream) 
         {
             _inputStream = inputStream;
-            ReadHeader();
+            try
+            {
+                ReadHeader();
+            }
+            catch
+            {
+                // A stream that is not Ogg Vorbis is closed with what was built for it.
+                Close();
+                throw;
+            }
         }
         public VorbisFileReader(string filename) : this(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
         {
@@ -54,11 +63,14 @@ namespace OggVorbis
             get { return _inputStream.Position; }
             set
             {
-                _inputStream.Position = value;
-                // Sync and stream state hold partial data from the old offset and would mix it
-                // with the new one.
-                _sync.Reset();
-                _stream.Reset();
+                lock (_syncRoot)
+                {
+                    _inputStream.Position = value;
+                    // Sync and stream state hold partial data from the old offset and would mix it
+                    // with the new one.
+                    _sync.Reset();
+                    _stream.Reset();
+                }
             }
         }
 
@@ -168,8 +180,12 @@ namespace OggVorbis
                 _sync.Reset();
             }
 
-            // A Vorbis stream starts with three headers: identification, comment and setup.
-            for (var i = 0; i < 3; ++i)
+            // A Vorbis stream starts with three headers: identification, comment and setup. Input
+            // that cannot seek is not rewound, so its identification header, read above, goes in
+            // first.
+            if (!_inputStream.CanSeek)
+                _vorbis.HeaderIn(_comments, _packet);
+            for (var i = _inputStream.CanSeek ? 0 : 1; i < 3; ++i)
             {
                 var packet = new OggPacket(vorbis);
                 if (!ReadPacket(packet, true))
@@ -288,7 +304,6 @@ namespace OggVorbis
                 if (!ReadPage(_page))
                 {
                     //EOF
-                    _currentSample = SampleCount;
                     return false;
                 }
 
@@ -332,14 +347,14 @@ namespace OggVorbis
                     return;
                 }
                 _disposed = true;
-                _block.Dispose();
-                _dsp.Dispose();
-                _comments.Dispose();
-                _vorbis.Dispose();
-                _stream.Dispose();
-                _packet.Dispose();
-                _page.Dispose();
-                _sync.Dispose();
+                _block?.Dispose();
+                _dsp?.Dispose();
+                _comments?.Dispose();
+                _vorbis?.Dispose();
+                _stream?.Dispose();
+                _packet?.Dispose();
+                _page?.Dispose();
+                _sync?.Dispose();
             }
         }
 

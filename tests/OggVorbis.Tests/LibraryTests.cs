@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using NAudio.Wave;
 using OggVorbis;
+using OggVorbis.Interop;
 using Xunit;
 
 namespace OggVorbis.Tests
@@ -143,6 +146,29 @@ namespace OggVorbis.Tests
                 int read;
                 while ((read = reader.Read(decoded, 0, 1000)) > 0) rest += read;
                 Assert.Equal(88200 - 1000 - 1000, rest);
+
+                // The pages are numbered from 0 in the order they were written.
+                var pages = ogg.ToArray();
+                using (var sync = new OggSync(VorbisInterop.DefaultOgg))
+                using (var page = new OggPage(VorbisInterop.DefaultOgg))
+                {
+                    sync.Write(pages, pages.Length);
+                    var numbers = new List<int>();
+                    while (sync.PageOut(page, 0)) numbers.Add(page.PageNo);
+                    Assert.Equal(Enumerable.Range(0, numbers.Count), numbers);
+                }
+            }
+
+            // Input that cannot seek, as from a network, is decoded as it comes.
+            var packed = new MemoryStream();
+            using (var ogg = Encode(new WaveFormat(8000, 16, 1), Tone(8000, 1, 8000)))
+            using (var deflate = new DeflateStream(packed, CompressionMode.Compress, true))
+                ogg.CopyTo(deflate);
+            packed.Position = 0;
+            using (var reader = new VorbisFileReader(new DeflateStream(packed, CompressionMode.Decompress)))
+            {
+                Assert.Equal(8000, reader.WaveFormat.SampleRate);
+                Assert.Equal(8000, reader.Read(new float[9000], 0, 9000));
             }
         }
 

@@ -28,5 +28,6 @@ namespace OggVorbis.Interop
         int ogg_page_bos(OggPage og);
         long ogg_page_granulepos(OggPage og);
         int ogg_page_serialno(OggPage og);
+        long ogg_page_pageno(OggPage og);
     }
 }

@@ -56,8 +56,7 @@ namespace OggVorbis.Interop
             {
                 if (IsInvalid)
                     throw new ObjectDisposedException("Page");
-                // Reads the same native value as Bos.
-                return _ogg.ogg_page_bos(this);
+                return (int)_ogg.ogg_page_pageno(this);
             }
         }
 
