@@ -103,7 +103,7 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 	/// <param name="format">Format for file.</param>
 	/// <param name="continueFromEnd">Continue writing to the end of the given file.</param>
 	public VorbisFileWriter(string filename, WaveFormat format, bool continueFromEnd = false)
-		: this(OpenFile(filename), format) {
+		: this(OpenFile(filename, continueFromEnd), format) {
 		// Chains through the two-argument constructor, so the writer owns the FileStream and
 		// closes it on dispose.
 		_filename = filename;
@@ -170,17 +170,22 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 			var buffer = new byte[4096 * 4];
 		    // Loops until the provider returns 0 bytes. Each chunk passes through Write, which
 		    // converts it with the source's WaveFormat, also used as the writer's format. Each read
-		    // asks for whole frames, as 4096 bytes are no whole number of 3- or 6-byte frames.
+		    // asks for whole frames, as 4096 bytes are no whole number of 3- or 6-byte frames. A read
+		    // that ends inside a frame keeps that part at the buffer's start for the next read.
 		    var count = 4096 - 4096 % sourceProvider.WaveFormat.BlockAlign;
+		    int kept = 0;
 		    int read = sourceProvider.Read(buffer, 0, count);
 			while (read > 0) {
-				fileWriter.Write( buffer, 0, read );
-				read = sourceProvider.Read( buffer, 0, count );
+				read += kept;
+				kept = read % sourceProvider.WaveFormat.BlockAlign;
+				fileWriter.Write( buffer, 0, read - kept );
+				Array.Copy( buffer, read - kept, buffer, 0, kept );
+				read = sourceProvider.Read( buffer, kept, count );
 			}
 		}
 	}
 
-	private static Stream OpenFile( string filename ) {
+	private static Stream OpenFile( string filename, bool continueFromEnd ) {
 		if( filename == null )
 			throw new ArgumentNullException( "filename" );
 		if( filename.IndexOfAny( Path.GetInvalidPathChars() ) >= 0 )
@@ -188,9 +193,9 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		var full = Path.GetFullPath( filename );
 		if( !Directory.Exists( Path.GetDirectoryName( full ) ) )
 			throw new ArgumentException( "Directory " + Path.GetDirectoryName( full ) + " not found" );
-		// FileMode.Create truncates any existing file, and FileShare.Read lets others read it
-		// while it is being written.
-		return new FileStream( full, FileMode.Create, FileAccess.Write, FileShare.Read );
+		// FileMode.Create truncates any existing file, FileMode.Append writes after its end, and
+		// FileShare.Read lets others read it while it is being written.
+		return new FileStream( full, continueFromEnd ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read );
 	}
 
 	/// <summary>Adds a header tag.</summary>
@@ -308,7 +313,8 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 	public override void Flush() {
 		// Sends even a partial block to the encoder, then forces out any pending pages.
 		WriteFromFifo(true);
-		while (_stream.Flush(_page))
+		// Before the file starts there is no Ogg stream and nothing to force out.
+		while (_stream != null && _stream.Flush(_page))
 			WriteOut(_page);
 		_outStream.Flush();
 	}
@@ -369,28 +375,32 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		base.Dispose(disposing);
 		if( Interlocked.Exchange( ref _disposed, 1 ) != 0 )
 			return;
-		// A writer that never received samples still writes its headers to the output.
-		StartFile( _headers );
-		// Finalization writes to the output stream, so it has to happen before an owned stream is
-		// closed.
-		FinalizeRecord();
-		if( _ownStream ) _outStream.Close();
-		// Native wrappers are released only after the encoder has finished with them, and each
-		// reference is cleared.
-		if( _stream != null ) _stream.Dispose();
-		_stream = null;
-		if( _block != null ) _block.Dispose();
-		_block = null;
-		if( _dsp != null ) _dsp.Dispose();
-		_dsp = null;
-		if( _comment != null ) _comment.Dispose();
-		_comment = null;
-		if( _info != null ) _info.Dispose();
-		_info = null;
-		if( _page != null ) _page.Dispose();
-		_page = null;
-		if( _packet != null ) _packet.Dispose();
-		_packet = null;
+		try {
+			// A writer that never received samples still writes its headers to the output.
+			StartFile( _headers );
+			// Finalization writes to the output stream, so it has to happen before an owned stream
+			// is closed.
+			FinalizeRecord();
+		} finally {
+			// Runs even when the output failed, for example on a full disk.
+			if( _ownStream ) _outStream.Close();
+			// Native wrappers are released only after the encoder has finished with them, and each
+			// reference is cleared.
+			if( _stream != null ) _stream.Dispose();
+			_stream = null;
+			if( _block != null ) _block.Dispose();
+			_block = null;
+			if( _dsp != null ) _dsp.Dispose();
+			_dsp = null;
+			if( _comment != null ) _comment.Dispose();
+			_comment = null;
+			if( _info != null ) _info.Dispose();
+			_info = null;
+			if( _page != null ) _page.Dispose();
+			_page = null;
+			if( _packet != null ) _packet.Dispose();
+			_packet = null;
+		}
 	}
 
 	/// <summary>When overridden in a derived class, writes a sequence of bytes to the current stream and advances the current position within this stream by the number of bytes written.</summary>

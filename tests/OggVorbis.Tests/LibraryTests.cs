@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using NAudio.Wave;
 using OggVorbis;
@@ -65,6 +66,14 @@ namespace OggVorbis.Tests
                     Assert.Equal(48000, ((VorbisWaveFormat)reader.WaveFormat).NominalBitrate);
                     Assert.Equal(64000, ((VorbisWaveFormat)reader.WaveFormat).MaxBitrate);
                 }
+
+                // continueFromEnd writes a second stream after the first, which stays as it was.
+                var first = File.ReadAllBytes(file);
+                using (var writer = new VorbisFileWriter(file, new WaveFormat(8000, 16, 1), continueFromEnd: true))
+                    writer.WriteSamples(Tone(8000, 1, 800), 0, 800);
+                var chained = File.ReadAllBytes(file);
+                Assert.Equal(first, chained.Take(first.Length));
+                Assert.Equal("OggS", Encoding.ASCII.GetString(chained, first.Length, 4));
             }
             finally
             {
@@ -86,6 +95,10 @@ namespace OggVorbis.Tests
                     VorbisFileWriter.CreateVorbisFile(file, wavReader);
                 using (var reader = new VorbisFileReader(file))
                     Assert.Equal(TimeSpan.FromSeconds(1), reader.TotalTime);
+                // 24-bit stereo from a raw stream whose last frame is cut short, so a read ends inside a frame.
+                VorbisFileWriter.CreateVorbisFile(file, new RawSourceWaveStream(new MemoryStream(new byte[8000 * 6 + 4]), new WaveFormat(8000, 24, 2)));
+                using (var reader = new VorbisFileReader(file))
+                    Assert.Equal(8000, reader.SampleCount);
                 Assert.Throws<ArgumentException>(() => VorbisFileWriter.CreateVorbisFile(Path.Combine(file, "no", "x.ogg"), null));
             }
             finally
