@@ -21,7 +21,8 @@ public static class VorbisRateMapping {
 	/// </summary>
 	/// <value>Maximum sample rate</value>
 	public static int MaximumSampleRate {
-		get { return rates[rates.Length - 1].Max; }
+		// Each band takes rates below its Max, so the last band's Max itself is out of range.
+		get { return rates[rates.Length - 1].Max - 1; }
 	}
 
 	/// <summary>
