@@ -252,18 +252,16 @@ namespace MicroRecorder.Tests
                         Ui.Pump(() => dialogs.Done);
                         Assert.Equal("DriverMessage", dialogs.Shown.Single());
                     }
-                    var stream = Directory.GetFiles(Ui.Recordings, "*-stream.ogg").Single();
-                    byte[] bytes;
-                    using (var file = new FileStream(stream, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    {
-                        bytes = new byte[file.Length];
-                        file.Read(bytes, 0, bytes.Length);
-                    }
-                    File.WriteAllBytes(stream + ".copy", bytes);
-                    var audio = Ui.Decode(stream + ".copy");
+                    // The stream is stopped, saved and renamed as on ending the session, and listed.
+                    var stream = Directory.GetFiles(Ui.Recordings, "*-stream-*.ogg").Single();
+                    Assert.True(File.Exists(Path.ChangeExtension(stream, ".wd")));
+                    Assert.Equal("Потоковая запись остановлена", Ui.Get<Control>(form, "streamRecordState").Text);
+                    Assert.Single(Ui.Get<FlowLayoutPanel>(form, "flpRecordedStuds").Controls);
+                    var audio = Ui.Decode(stream);
                     Assert.InRange(audio.Length / 44100.0, 1.0, 2.0);
                     Assert.InRange(Ui.Frequency(audio, 44100), 590, 610);
-                    Ui.Get<Pribenix.MicroRecorder.Controllers.AudioRecorder>(form, "_streamRecorder").waveFile.Dispose();
+                    EndRecording(form);
+                    Assert.Equal("Начать запись", Ui.Get<Button>(form, "btBeginExam").Text);
                 });
             });
         }

@@ -128,9 +128,18 @@ namespace MicroRecorder.Tests
 
                 var dialog3 = new DeviceSelectorDialog();
                 dialog3.Show();
+                var meterDevice = Ui.Get<WaveIn>(dialog3, "_wavein");
+                Assert.True(Ui.Get<bool>(meterDevice, "_recording"));
                 Ui.Click(dialog3, "btCancel");
                 Assert.Equal(DialogResult.Cancel, dialog3.DialogResult);
                 Assert.True(File.Exists(test));
+                // Cancel ends the level meter's capture.
+                Assert.False(Ui.Get<bool>(meterDevice, "_recording"));
+
+                // An empty test record is deleted too, as a new test record does.
+                File.WriteAllBytes(test, new byte[0]);
+                Assert.True(System.Threading.Tasks.Task.Run(() => Pribenix.MicroRecorder.Extensions.ControlExtensions.SafeDeteleFile(test)).Wait(5000));
+                Assert.False(File.Exists(test));
             });
         }
     

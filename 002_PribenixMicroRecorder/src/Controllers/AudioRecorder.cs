@@ -61,8 +61,8 @@ namespace Pribenix.MicroRecorder.Controllers
             // While set, DataAvailable drops any buffers still arriving from the lost device.
             _isInErrorState = true;
 
-            // With RecordingStopped detached, the Vorbis file and peak stream stay open, so
-            // T_Elapsed can resume writing into them.
+            // With RecordingStopped detached, the Vorbis file and peak stream stay open until
+            // StopRecording closes them.
             waveSource.DataAvailable -= WaveSource_DataAvailable;
             waveSource.RecordingStopped -= WaveSource_RecordingStopped;
 
@@ -132,8 +132,8 @@ namespace Pribenix.MicroRecorder.Controllers
             waveFile = new VorbisFileWriter(_recordFile, _vFormat, continueFromEnd:false);
 
             waveSource?.StartRecording();
-            // "answer1.ogg" gives "answer1.wd"; Replace changes every ".ogg" in the path.
-            _sampleDataWriter = new FileStream(_recordFile.Replace(".ogg", ".wd"), FileMode.Create, FileAccess.Write);
+            // "answer1.ogg" gives "answer1.wd"; only the extension changes, not the folders.
+            _sampleDataWriter = new FileStream(Path.ChangeExtension(_recordFile, ".wd"), FileMode.Create, FileAccess.Write);
             RecordStarted.Invoke();
         }
       
@@ -141,7 +141,9 @@ namespace Pribenix.MicroRecorder.Controllers
         {
           
             // Stopping finishes asynchronously; the files are closed in
-            // WaveSource_RecordingStopped.
+            // WaveSource_RecordingStopped. A lost device raises nothing, so they are closed here.
+            if (_isInErrorState && waveFile != null)
+                WaveSource_RecordingStopped(this, new StoppedEventArgs());
             waveSource?.StopRecording();
            
         }

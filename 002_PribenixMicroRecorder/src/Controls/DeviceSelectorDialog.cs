@@ -44,6 +44,8 @@ namespace Pribenix.MicroRecorder.Controls {
 
         void DeviceSelectorDialog_Closing(object sender, CancelEventArgs e) {
             recorderPlayerControl1.CloseAndFreeRecources();
+            // The level meter's capture ends with the dialog, whichever way it closes.
+            _wavein.Dispose();
         }
 
         void _sampleAggregator_MaximumCalculated(object sender, MaxSampleEventArgs e) {

@@ -9,8 +9,7 @@ namespace Pribenix.MicroRecorder.Extensions {
             if (!File.Exists(filePath)) {
                 return;
             }
-            // Blocks the calling thread until the file can be opened exclusively and is non-empty;
-            // a zero-length file keeps this loop spinning.
+            // Blocks the calling thread until the file can be opened exclusively.
             while (!IsFileReady(filePath)) {
                 Thread.Sleep(200);
             }
@@ -24,11 +23,8 @@ namespace Pribenix.MicroRecorder.Extensions {
                 // FileShare.None makes the open fail while any other handle is still held, which
                 // is how readiness is detected.
                 using (FileStream inputStream = File.Open(sFilename, FileMode.Open, FileAccess.Read, FileShare.None)) {
-                    if (inputStream.Length > 0) {
-                        return true;
-                    } else {
-                        return false;
-                    }
+                    // An empty file is ready too.
+                    return true;
                 }
             } catch (Exception) {
                 return false;
