@@ -269,6 +269,28 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
+        public void P7_WaveformSpreadsItsPeaksOverThePanel()
+        {
+            Ui.Run(() =>
+            {
+                Ui.Prepare();
+                var ogg = Path.Combine(Ui.Recordings, "peaks.ogg");
+                using (var panel = new RealUpdatePanel { Width = 400 })
+                {
+                    // 2.5 peaks a pixel, 2 pixels a peak and 2.5 pixels a peak; each rises from left to right.
+                    foreach (var count in new[] { 1000, 200, 160 })
+                    {
+                        File.WriteAllBytes(Path.ChangeExtension(ogg, ".wd"), Enumerable.Range(0, count).Select(i => (byte)(i * 250 / count)).ToArray());
+                        Ui.Call(panel, "LoadWaveform", ogg);
+                        var peaks = Ui.Get<byte[]>(panel, "_buffer");
+                        for (var x = 0; x < 400; x++)
+                            Assert.InRange(peaks[x], x * 250 / 400 - 2, x * 250 / 400 + 2);
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void AudioPlayerStopsAtEndPosition()
         {
             Ui.Run(() =>

@@ -115,7 +115,7 @@ namespace Pribenix.MicroRecorder.Controls {
         internal void LoadWaveform(string _fileName) {
             // The waveform data sits next to the audio file under the same name with a .wd
             // extension.
-            string wfFile = _fileName.Replace(".ogg", ".wd");
+            string wfFile = Path.ChangeExtension(_fileName, ".wd");
             _arrayOffset = 0;
             if (!File.Exists(wfFile)) {
                 Array.Clear(_buffer, 0, _buffer.Length - 1);
@@ -152,18 +152,18 @@ namespace Pribenix.MicroRecorder.Controls {
 
         private void DoDownscale(float scale) {
             // Each source byte fills 1/scale pixels; the fractional parts add up in frac_wf and
-            // give an extra pixel once they reach a whole one.
+            // give an extra pixel once they reach a whole one. Pixels past the buffer are not kept.
             int fixed_wf = (int)(1f / scale);
             float frac_wf = 0;
             int j=0;
             for (int i = 0; i < _waveform.Length; i++) {
-                frac_wf += scale % 1f;
+                frac_wf += (1f / scale) % 1f;
                 for (int k = j; k < j+fixed_wf+(int)frac_wf; k++) {
-                    if (k < Width)
+                    if (k < Math.Min(Width, _buffer.Length))
                         _buffer[k] = _waveform[i];
                 }
                 j+= fixed_wf + (int)frac_wf;
-                if (frac_wf > 1) frac_wf %= 1f;
+                if (frac_wf >= 1) frac_wf %= 1f;
                 
             }
         }
@@ -171,11 +171,11 @@ namespace Pribenix.MicroRecorder.Controls {
         private void DoUpscale(float scale) {
             // Each pixel averages the whole part of scale in source bytes, plus one extra byte
             // whenever the fractional carry reaches 1; for example, a scale of 2.5 alternates 2
-            // and 3 bytes.
+            // and 3 bytes. Pixels past the buffer are not kept.
             int fixed_wf = (int)(scale - (scale % 1f));
             float frac_wf = 0;
             int j = 0;
-            for (int i = 0; i < Width; i++) {
+            for (int i = 0; i < Math.Min(Width, _buffer.Length); i++) {
                 float c = 0;
                 frac_wf += scale % 1f;
                 int cc0 = 0;
@@ -189,7 +189,7 @@ namespace Pribenix.MicroRecorder.Controls {
                 // With no source bytes left in range, cc0 is 0 and c becomes NaN before the cast.
                 c /= cc0;
                 _buffer[i] = (byte)c;
-                if (frac_wf > 1) frac_wf %= 1f;
+                if (frac_wf >= 1) frac_wf %= 1f;
 
             }
             
