@@ -163,6 +163,12 @@ namespace Pribenix.MicroRecorder
                 return false;
             }
 
+            // The target folder is named from the codes, so empty codes are refused as on saving.
+            if (string.IsNullOrEmpty(StationCode) | string.IsNullOrEmpty(AudCode))
+            {
+                MessageBox.Show("Пожалуйста, заполните поля кода ОУ и аудитории");
+                return false;
+            }
             var fc = new FolderBrowserDialog();
             fc.Description = "Укажите путь к директории, куда следует сохранить записи";
             if (fc.ShowDialog() != DialogResult.OK)
@@ -358,11 +364,11 @@ namespace Pribenix.MicroRecorder
             {
                 return false;
             }
-            // The answer player is disposed before the stream is stopped. _streamRecorder must
-            // already exist, so this is only valid after StartStreamRecord has run.
+            // The answer player is disposed before the stream is stopped. _streamRecorder is null
+            // when the first stream of this window could not start.
             DisposePlayerControl();
             lblRecordNumberMain.Text = string.Empty;
-            _streamRecorder.StopRecording();
+            _streamRecorder?.StopRecording();
             return true;
         }
 
@@ -430,6 +436,11 @@ namespace Pribenix.MicroRecorder
 
         void AttachStreamMonitor()
         {
+            // There is no stream to watch when the first stream of this window could not start.
+            if (_streamRecorder == null)
+            {
+                return;
+            }
             lblRecordNumberMain.Text = string.Empty;
             var pnl = new RealUpdatePanel()
             {
@@ -452,10 +463,10 @@ namespace Pribenix.MicroRecorder
                 var streamRecordName = Path.Combine("Recordings", string.Format("{0:yyyy.MM.dd}-{1:000000}-{2:0000}-stream.ogg", DateTime.Now,
                     int.Parse(StationCode),
                     int.Parse(AudCode)));
-                // This is a relative path, so it resolves against the current directory, while the
-                // rename in RecordStopped uses Application.StartupPath. The two only match when
-                // the program runs from its own folder.
-                if (File.Exists(streamRecordName))
+                // This is a path relative to the program's folder, so each use resolves it against
+                // Application.StartupPath, as the rename in RecordStopped does, whatever the
+                // current directory.
+                if (File.Exists(Path.Combine(Application.StartupPath, streamRecordName)))
                 {
                     if (MessageBox.Show(this,
                         "Файл потоковой записи уже существует.\nСкорее всего, данная ошибка вызвана нештатным завершением работы станции.\nУбедитесь, что перед продолжением Вы сделали резервную копию файла\n"
@@ -469,9 +480,9 @@ namespace Pribenix.MicroRecorder
                                  + string.Format("Если нужно сохранить старый файл {0},\n", streamRecordName) +
                                  "скопируйте его из подпапки Recordings папки приложения\nПрограмма будет завершена.");
                     }
-                    File.Delete(streamRecordName);
+                    File.Delete(Path.Combine(Application.StartupPath, streamRecordName));
                 }
-                _streamRecorder = new AudioRecorder(streamRecordName, AudioRecorder.DeviceNumber);
+                _streamRecorder = new AudioRecorder(Path.Combine(Application.StartupPath, streamRecordName), AudioRecorder.DeviceNumber);
                 // On stop, the file is renamed to carry the start and end times, for example
                 // "-stream" becomes "-stream-093000-101500". This frees the fixed name for the
                 // next session, and BindPlayerControl parses these times. The ".wd" file beside it
@@ -479,7 +490,7 @@ namespace Pribenix.MicroRecorder
                 _streamRecorder.RecordStopped += () =>
                 {
                     streamRecordState.SwitchStreamState(StreamState.Stopped);
-                    var oldFi = new FileInfo(streamRecordName);
+                    var oldFi = new FileInfo(Path.Combine(Application.StartupPath, streamRecordName));
                     var newOggName = streamRecordName.Replace("-stream",
                         string.Format("-stream-{0:HHmmss}-{1:HHmmss}", _streamStartTime, DateTime.Now));
                     var newOggFI = Path.Combine(Application.StartupPath, newOggName);
@@ -624,10 +635,10 @@ namespace Pribenix.MicroRecorder
         {
             // Closing during a session asks for confirmation through EndExam. If the user
             // confirms, base.OnClosing is skipped, but the close still goes ahead. If the user
-            // declines, the form closes without stopping the recorders.
-            if ((ProgramMode != ProgramMode.ExpertPlayer)
-                && (EndExam()))
+            // declines, the close is cancelled and the session goes on.
+            if (ProgramMode != ProgramMode.ExpertPlayer)
             {
+                e.Cancel = !EndExam();
                 return;
             }
             base.OnClosing(e);

@@ -97,6 +97,15 @@ namespace MicroRecorder.Tests
                     Assert.IsType<Pribenix.MicroRecorder.Controls.RealUpdatePanel>(monitor);
                     Ui.Wait(2000);
 
+                    // Closing the window asks first; refused, the session goes on.
+                    using (var dialogs = new Dialogs(DialogResult.No))
+                    {
+                        form.Close();
+                        Assert.StartsWith("Вы уверены, что хотите завершить", dialogs.Shown.Single());
+                    }
+                    Assert.True(form.Visible);
+                    Assert.True(File.Exists(stream + ".ogg"));
+
                     EndRecording(form);
                     var ended = DateTime.Now;
                     Assert.False(File.Exists(stream + ".ogg"));
