@@ -118,7 +118,7 @@ namespace OggVorbis
                             samples[sampleOffset++] = (float)(sourcePtr[offset + i] / 127.5 - 1d);
                         }
                     }
-                    return bytesCount * 1;
+                    return bytesCount;
 
                 case WaveCoding.Pcm16:
                     // Width checks reject partial trailing samples instead of converting a
@@ -231,7 +231,7 @@ namespace OggVorbis
                         if (samples[i] < -1) sample = 0;
                         buffer[offset++] = sample;
                     }
-                    return samplesCount * 1;
+                    return samplesCount;
 
                 case WaveCoding.Pcm16:
                     for (var i = 0; i < samplesCount; i++)

@@ -77,8 +77,8 @@ namespace OggVorbis
         public override TimeSpan CurrentTime
         {
             // 10,000,000 ticks per second. Example: 96000 samples at 48 kHz give 2 seconds.
-            get { return TimeSpan.FromTicks(_currentSample * 10000000L / WaveFormat.SampleRate); }
-            set { SeekSample(value.Ticks * WaveFormat.SampleRate / 10000000L); }
+            get { return TimeSpan.FromTicks(_currentSample * TimeSpan.TicksPerSecond / WaveFormat.SampleRate); }
+            set { SeekSample(value.Ticks * WaveFormat.SampleRate / TimeSpan.TicksPerSecond); }
         }
 
         public override TimeSpan TotalTime { get { return TimeSpan.FromSeconds((double)SampleCount / WaveFormat.SampleRate); } }
@@ -137,7 +137,7 @@ namespace OggVorbis
             // channel for Vorbis.
             if (_inputStream.CanSeek)
             {
-                long byteLength = -1;
+                long lastGranulepos = -1;
                 if (_inputStream.Length > 65535)
                 {
                     // Scanning only the last 64 KB usually covers the final page without reading
@@ -148,7 +148,7 @@ namespace OggVorbis
                 // misaligned pages.
                 while (ReadPage(_page) && _page.Granulepos > 0 && _page.Granulepos < 315360000000000)
                 {
-                    byteLength = _page.Granulepos;
+                    lastGranulepos = _page.Granulepos;
                     if (_page.Eos)
                     {
                         break;
@@ -157,12 +157,12 @@ namespace OggVorbis
 
 
                 // Falls back to a full scan from the start when the tail held no usable page.
-                if (byteLength < 0)
+                if (lastGranulepos < 0)
                 {
                     Seek(0, SeekOrigin.Begin);
                     while (ReadPage(_page) && _page.Granulepos >= 0 && _page.Granulepos < 315360000000000)
                     {
-                        byteLength = _page.Granulepos;
+                        lastGranulepos = _page.Granulepos;
                         if (_page.Eos)
                         {
                             break;
@@ -170,9 +170,9 @@ namespace OggVorbis
                     }
                 }
 
-                if (byteLength > 0)
+                if (lastGranulepos > 0)
                 {
-                    SampleCount = byteLength;
+                    SampleCount = lastGranulepos;
                 }
 
                 // Rewinds so the three header packets are read from the beginning.
@@ -264,10 +264,8 @@ namespace OggVorbis
 
                 }
 
-                {
-                    Seek(start, SeekOrigin.Begin);
-                    _sync.Reset();
-                }
+                Seek(start, SeekOrigin.Begin);
+                _sync.Reset();
 
                 // Scans forward page by page from start. The page that first passes the target is
                 // fed to the stream so decoding resumes there.
@@ -410,7 +408,7 @@ namespace OggVorbis
                         // Gives up after several packets in a row that fail synthesis.
                         if (tryCount++ > 3)
                         {
-                            throw new VorbisException(-135);
+                            throw new VorbisException(VorbisInterop.OvEnotaudio);
                         }
 
                         if (_block.Synthesis(_packet))

@@ -129,10 +129,9 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		_ownStream = ownStream;
 		// Holds 1024 frames of interleaved samples, for example 2048 floats for stereo.
 		_writeBuffer = new float[1024 * format.Channels];
-		const string header = "TORLATIX"; 
 		// Every file gets an Encoder tag unless it is removed before the header is written. Adding
 		// another Encoder key throws.
-		_headers = new Dictionary<string, string>() { { "Encoder", header } };
+		_headers = new Dictionary<string, string>() { { "Encoder", "TORLATIX" } };
 		_packet = new OggPacket(_vorbis);
 		_page = new OggPage(_ogg);
 		_info = new VorbisInfo(_vorbis);
@@ -168,13 +167,13 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		// file. Disposing it writes the headers if needed and finalizes the stream.
 		using (var fileWriter = new VorbisFileWriter(full, sourceProvider.WaveFormat, false)) {
 			var buffer = new byte[4096 * 4];
-		    // Loops until the provider returns 0 bytes. Each chunk passes through Write, which
-		    // converts it with the source's WaveFormat, also used as the writer's format. Each read
-		    // asks for whole frames, as 4096 bytes are no whole number of 3- or 6-byte frames. A read
-		    // that ends inside a frame keeps that part at the buffer's start for the next read.
-		    var count = 4096 - 4096 % sourceProvider.WaveFormat.BlockAlign;
-		    int kept = 0;
-		    int read = sourceProvider.Read(buffer, 0, count);
+			// Loops until the provider returns 0 bytes. Each chunk passes through Write, which
+			// converts it with the source's WaveFormat, also used as the writer's format. Each read
+			// asks for whole frames, as 4096 bytes are no whole number of 3- or 6-byte frames. A read
+			// that ends inside a frame keeps that part at the buffer's start for the next read.
+			var count = 4096 - 4096 % sourceProvider.WaveFormat.BlockAlign;
+			int kept = 0;
+			int read = sourceProvider.Read(buffer, 0, count);
 			while (read > 0) {
 				read += kept;
 				kept = read % sourceProvider.WaveFormat.BlockAlign;
@@ -269,13 +268,9 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 		// later calls return at once.
 		_started = true;
 
-		OggPacket header_main;
-		OggPacket header_comm;
-		OggPacket header_code;
-
-		using (header_main = new OggPacket(_vorbis))
-			using (header_comm = new OggPacket(_vorbis))
-				using (header_code = new OggPacket(_vorbis)) {
+		using (var header_main = new OggPacket(_vorbis))
+			using (var header_comm = new OggPacket(_vorbis))
+				using (var header_code = new OggPacket(_vorbis)) {
 					_comment = new VorbisComment(_vorbis);
 					if (headers != null) {
 						foreach (var kvp in headers) {
@@ -419,9 +414,9 @@ public class VorbisFileWriter : Stream, ISampleWriter {
 	public override void Write(byte[] data, int offset, int count) {
 		// Bytes are converted to floats using this writer's WaveFormat, so their layout must match
 		// it. A new buffer is allocated on every call.
-		var bpsWave = new SampleConverter(WaveFormat);
-		var samples = new float[bpsWave.SamplesCount(count)];
-		bpsWave.GetSamples(data, samples, offset, 0, count);
+		var sampleConverter = new SampleConverter(WaveFormat);
+		var samples = new float[sampleConverter.SamplesCount(count)];
+		sampleConverter.GetSamples(data, samples, offset, 0, count);
 		WriteSamples(samples, 0, samples.Length);
 	}
 

@@ -131,7 +131,7 @@ public static class VorbisRateMapping {
 		RateEntry entry = Entry(sampleRate);
 		if (entry.Mono == null || entry.Stereo == null)
 			return 0;
-		return (channels == 2) ? entry.Stereo[entry.Stereo.Length - 1] * 2 : entry.Mono[entry.Stereo.Length - 1] * channels;
+		return (channels == 2) ? entry.Stereo[entry.Stereo.Length - 1] * 2 : entry.Mono[entry.Mono.Length - 1] * channels;
 	}
 
 	/// <summary>Gets the standard bitrates for a quality range and set of channels.</summary>
@@ -193,7 +193,7 @@ public static class VorbisRateMapping {
 					rmax = entry.Mono[i] * channels;
 					rmin = entry.Mono[i-1] * channels;
 				}
-				return (int)((double)(rmax - rmin) * (quality - qmin) / (qmax - qmin)) + rmin;
+				return (int)((rmax - rmin) * (quality - qmin) / (qmax - qmin)) + rmin;
 			}
 		}
 		// Reached only when quality exceeds the last point, 1.

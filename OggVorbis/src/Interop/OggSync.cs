@@ -49,7 +49,7 @@ namespace OggVorbis.Interop
                 throw new ArgumentOutOfRangeException("size");
             var ptr = _ogg.ogg_sync_buffer(this, size);
             // A null buffer from the native call is reported as a fault.
-            if ((IntPtr)ptr == IntPtr.Zero)
+            if (ptr == null)
                 throw new VorbisException(VorbisInterop.OvEfault);
 
             for (var i = 0; i < size; i++)

@@ -190,7 +190,7 @@ namespace OggVorbis.Interop
                 {
                     // Interleaves channel j, frame i into samples; offset advances one float per
                     // channel.
-                    samples[offset++] = *(float*)((*((int**)pcmChannels + j)) + i);
+                    samples[offset++] = pcmChannels[j][i];
                 }
             }
             // Marks the copied frames as consumed so the next call returns the following ones.
