@@ -92,9 +92,9 @@ namespace Pribenix.MicroRecorder
         void LoadExistingRecords()
         {
             var di = new DirectoryInfo(Path.Combine(Application.StartupPath, "Recordings"));
-            var fl = di.GetFiles("*.ogg");
+            var files = di.GetFiles("*.ogg");
             var has = false;
-            foreach (var fileInfo in fl)
+            foreach (var fileInfo in files)
             {
                 // Names containing "test" are left out of both the list and the export-link check.
                 if (fileInfo.Name.Contains("test"))
@@ -169,27 +169,27 @@ namespace Pribenix.MicroRecorder
                 MessageBox.Show("Пожалуйста, заполните поля кода ОУ и аудитории");
                 return false;
             }
-            var fc = new FolderBrowserDialog();
-            fc.Description = "Укажите путь к директории, куда следует сохранить записи";
-            if (fc.ShowDialog() != DialogResult.OK)
+            var folderDialog = new FolderBrowserDialog();
+            folderDialog.Description = "Укажите путь к директории, куда следует сохранить записи";
+            if (folderDialog.ShowDialog() != DialogResult.OK)
             {
                 return false;
             }
-            if (String.IsNullOrWhiteSpace(fc.SelectedPath))
+            if (String.IsNullOrWhiteSpace(folderDialog.SelectedPath))
             {
                 MessageBox.Show("Неверный путь");
                 return false;
             }
             // Exporting into the Recordings folder itself is refused, because copying a file onto
             // its own path would delete the source first.
-            if (String.Compare(fc.SelectedPath, files.First().DirectoryName, StringComparison.CurrentCultureIgnoreCase) == 0)
+            if (String.Compare(folderDialog.SelectedPath, files.First().DirectoryName, StringComparison.CurrentCultureIgnoreCase) == 0)
             {
                 MessageBox.Show("Невозможно сохранить файлы в их исходном расположении");
                 return false;
             }
             // The target subfolder is named from the zero-padded codes, for example station 123
             // and room 45 give "000123-0045".
-            var destPath = Path.Combine(fc.SelectedPath, string.Format("{0:000000}-{1:0000}",
+            var destPath = Path.Combine(folderDialog.SelectedPath, string.Format("{0:000000}-{1:0000}",
                 int.Parse(tbStationCode.Text),
                 int.Parse(tbAuditoriumCode.Text)));
             var saveDi = new DirectoryInfo(destPath);
@@ -209,10 +209,10 @@ namespace Pribenix.MicroRecorder
                     }
                 }
             }
-            var pb = new ExportProgress(files.Count);
+            var progress = new ExportProgress(files.Count);
             try
             {
-                pb.Show(this);
+                progress.Show(this);
                 // The copy runs off the UI thread. Exceptions thrown inside the task do not reach
                 // the catch blocks below, so the error is reported by the continuation instead.
                 // This method returns true as soon as the task is queued.
@@ -226,7 +226,7 @@ namespace Pribenix.MicroRecorder
                             File.Delete(newFile);
                         }
                         File.Copy(file.FullName, newFile);
-                        pb.InvokeIncrement();
+                        progress.InvokeIncrement();
                     }
                 }, TaskCreationOptions.LongRunning)
                     .ContinueWith(t =>
@@ -239,7 +239,7 @@ namespace Pribenix.MicroRecorder
                     .ContinueWith(t => this.DoInvoke(() =>
                       MessageBox.Show(this, "Экспорт файлов завершен", "Экспорт", MessageBoxButtons.OK, MessageBoxIcon.Information)),
                       TaskContinuationOptions.NotOnFaulted)
-                    .ContinueWith(t => this.DoInvoke(() => pb.Close()));
+                    .ContinueWith(t => this.DoInvoke(() => progress.Close()));
 
             }
             catch (AggregateException)
@@ -255,9 +255,9 @@ namespace Pribenix.MicroRecorder
             return true;
         }
 
-        void LoadFileToPlay(string obj)
+        void LoadFileToPlay(string fileName)
         {
-            BindPlayerControl(obj);
+            BindPlayerControl(fileName);
         }
 
         void SetButtonsState(bool state)
@@ -331,9 +331,9 @@ namespace Pribenix.MicroRecorder
                 }
                 DisposePlayerControl();
             }
-            var sel = new DeviceSelectorDialog();
-            sel.ShowDialog(this);
-            if (sel.DialogResult == DialogResult.Cancel)
+            var dialog = new DeviceSelectorDialog();
+            dialog.ShowDialog(this);
+            if (dialog.DialogResult == DialogResult.Cancel)
             {
                 return;
             }
@@ -447,11 +447,11 @@ namespace Pribenix.MicroRecorder
                 Dock = DockStyle.Fill,
             };
             pnl.ChangeWaveColor(Color.DeepSkyBlue);
-            _streamRecorder.OnUpdateBar += obj =>
+            _streamRecorder.OnUpdateBar += bar =>
             {
                 // MaxSample is scaled to the 0–255 byte range, on the assumption that it lies
                 // between 0 and 1.
-                pnl.DrawUpdateWaveform((byte)(obj.MaxSample * 255));
+                pnl.DrawUpdateWaveform((byte)(bar.MaxSample * 255));
             };
             pnlMainPlayerContainer.Controls.Add(pnl);
         }
@@ -493,14 +493,14 @@ namespace Pribenix.MicroRecorder
                     var oldFi = new FileInfo(Path.Combine(Application.StartupPath, streamRecordName));
                     var newOggName = streamRecordName.Replace("-stream",
                         string.Format("-stream-{0:HHmmss}-{1:HHmmss}", _streamStartTime, DateTime.Now));
-                    var newOggFI = Path.Combine(Application.StartupPath, newOggName);
-                    File.Move(oldFi.FullName, newOggFI);
+                    var newOggPath = Path.Combine(Application.StartupPath, newOggName);
+                    File.Move(oldFi.FullName, newOggPath);
                     var newWdName = newOggName.Replace(".ogg", ".wd");
-                    File.Move(oldFi.FullName.Substring(0, oldFi.FullName.Length - 3) + "wd",
+                    File.Move(Path.ChangeExtension(oldFi.FullName, ".wd"),
                         Path.Combine(Application.StartupPath, newWdName));
                     if (Settings.Default.StreamOnlyMode)
                     {
-                        var lbl = new RecordedAnswerInList(newOggFI);
+                        var lbl = new RecordedAnswerInList(newOggPath);
                         flpRecordedStuds.Controls.Add(lbl);
                         lbl.FileLinkClicked += LoadFileToPlay;
                     }
@@ -558,7 +558,7 @@ namespace Pribenix.MicroRecorder
             // room takes 4, so the recording number or "stream" begins at index 23. In a renamed
             // stream file such as "2019.02.13-000123-0045-stream-093000-101500.ogg", the start
             // time is at index 30 and the end time at index 37.
-            string stName = fi.Name.Substring(23, 6);
+            string recordNumber = fi.Name.Substring(23, 6);
             if (Settings.Default.StreamOnlyMode)
             {
                 var stFrom = fi.Name.Substring(30, 6);
@@ -569,7 +569,7 @@ namespace Pribenix.MicroRecorder
             }
             else
             {
-                lblRecordNumberMain.Text = string.Format("Запись ответа участника №{0}", stName);
+                lblRecordNumberMain.Text = string.Format("Запись ответа участника №{0}", recordNumber);
             }
             if (_currentPlayerControl != null)
             {

@@ -13,10 +13,10 @@ namespace Pribenix.MicroRecorder.Audio
         private readonly VorbisFileWriter writer;
         private bool isWriterDisposed;
 
-        public SavingOggPrivider(IWaveProvider sourceWaveProvider, string wavFilePath)
+        public SavingOggPrivider(IWaveProvider sourceWaveProvider, string oggFilePath)
         {
             this.sourceWaveProvider = sourceWaveProvider;
-            this.writer = new VorbisFileWriter(wavFilePath, sourceWaveProvider.WaveFormat, continueFromEnd:false);
+            this.writer = new VorbisFileWriter(oggFilePath, sourceWaveProvider.WaveFormat, continueFromEnd:false);
         }
 
         public int Read(byte[] buffer, int offset, int count)

@@ -73,17 +73,17 @@ namespace Pribenix.MicroRecorder.Controllers
 
         private void InitWait()
         {
-            var t = new System.Timers.Timer
+            var timer = new System.Timers.Timer
             {
                 Interval = 1000,
                 AutoReset = true,
                 Enabled = true
             };
-            t.Elapsed += T_Elapsed;
-            t.Start();
+            timer.Elapsed += Timer_Elapsed;
+            timer.Start();
         }
 
-        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Polls every second until at least one input device exists.
             if (WaveIn.DeviceCount == 0)

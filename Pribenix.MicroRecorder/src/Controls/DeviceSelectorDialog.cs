@@ -33,11 +33,11 @@ namespace Pribenix.MicroRecorder.Controls {
         }
 
         private void SelectSavedDevice() {
-            int dn = Properties.Settings.Default.DeviceNumber;
+            int deviceNumber = Properties.Settings.Default.DeviceNumber;
             // A saved index past the current device count leaves nothing selected, so the user
             // must choose again.
-            if (cbDevicesList.Items.Count < dn + 1) return;
-            cbDevicesList.SelectedIndex = dn;
+            if (cbDevicesList.Items.Count < deviceNumber + 1) return;
+            cbDevicesList.SelectedIndex = deviceNumber;
             // An earlier test recording lets the user skip the test later.
             if (File.Exists(Path.Combine(Application.StartupPath, "Recordings", "testRecord.ogg"))) _canSkipTesting = true;
         }

@@ -14,7 +14,7 @@ namespace Pribenix.MicroRecorder.Controls {
         private int _arrayOffset;
         private int _totalSeconds;
         private int _cursorPosition;
-        uint color = (uint)ColorTranslator.ToWin32(Color.LawnGreen);
+        uint waveColor = (uint)ColorTranslator.ToWin32(Color.LawnGreen);
         uint cursorColor = (uint)ColorTranslator.ToWin32(Color.OrangeRed);
 
         [DllImport("gdi32.dll", EntryPoint = "LineTo")]
@@ -30,7 +30,7 @@ namespace Pribenix.MicroRecorder.Controls {
         public static extern IntPtr SelectObject([In] IntPtr hdc, [In] IntPtr hgdiobj);  
  
         [DllImport("gdi32.dll", EntryPoint = "DeleteObject")] 
-        public static extern IntPtr DeleteObject([In] IntPtr hdc);
+        public static extern IntPtr DeleteObject([In] IntPtr hObject);
 
         public void DrawUpdateWaveform(byte nextVal) {
             // The visible window is capped by both the panel width and the buffer size.
@@ -39,9 +39,9 @@ namespace Pribenix.MicroRecorder.Controls {
             // at the right edge and the display scrolls.
             if (_arrayOffset>w) {
                 _arrayOffset = w;
-                byte[] tempA = new byte[4096];
-                Array.Copy(_buffer, 1, tempA, 0, _buffer.Length - 1);
-                _buffer = tempA;
+                byte[] shifted = new byte[_buffer.Length];
+                Array.Copy(_buffer, 1, shifted, 0, _buffer.Length - 1);
+                _buffer = shifted;
             }
             _buffer[_arrayOffset] = nextVal;
             _arrayOffset++;
@@ -60,7 +60,7 @@ namespace Pribenix.MicroRecorder.Controls {
         }
 
         public void ChangeWaveColor(Color newColor) {
-            color = (uint)ColorTranslator.ToWin32(newColor);
+            waveColor = (uint)ColorTranslator.ToWin32(newColor);
         }
 
         protected override void OnPaintBackground(PaintEventArgs e) {
@@ -69,53 +69,53 @@ namespace Pribenix.MicroRecorder.Controls {
             // Drawing goes through GDI pens on the raw HDC; each pen is put back and deleted
             // before ReleaseHdc so no GDI handle leaks.
             IntPtr hDC = e.Graphics.GetHdc();
-            IntPtr golden = CreatePen(Extensions.PenStyle.PS_SOLID, 1, color);
-            IntPtr oldPen = SelectObject(hDC, golden);
+            IntPtr wavePen = CreatePen(Extensions.PenStyle.PS_SOLID, 1, waveColor);
+            IntPtr oldPen = SelectObject(hDC, wavePen);
             DrawWaveform(hDC);
             SelectObject(hDC, oldPen);
-            DeleteObject(golden);
+            DeleteObject(wavePen);
 
             if (_totalSeconds > 0) {
-                IntPtr golden2 = CreatePen(Extensions.PenStyle.PS_SOLID, 1, cursorColor);
-                IntPtr oldPen2 = SelectObject(hDC, golden2);
+                IntPtr cursorPen = CreatePen(Extensions.PenStyle.PS_SOLID, 1, cursorColor);
+                oldPen = SelectObject(hDC, cursorPen);
                 DrawCursor(hDC);
-                SelectObject(hDC, oldPen2);
-                DeleteObject(golden2);
+                SelectObject(hDC, oldPen);
+                DeleteObject(cursorPen);
             }
             e.Graphics.ReleaseHdc(hDC);
         }
 
-        private void DrawCursor(IntPtr pTarget) {
+        private void DrawCursor(IntPtr hDC) {
             // Maps elapsed seconds to pixels; for example, 30 of 120 seconds on a 400-pixel panel
-            // gives X = 100.
-            int X = (int)((float)_cursorPosition / (float)_totalSeconds * Width);
-            if (X > Width) return;
-            MoveToEx(pTarget, X, 0, IntPtr.Zero);
-            LineTo(pTarget, X, Height);
-            MoveToEx(pTarget, X+1, 0, IntPtr.Zero);
-            LineTo(pTarget, X + 1, Height);
+            // gives x = 100.
+            int x = (int)((float)_cursorPosition / _totalSeconds * Width);
+            if (x > Width) return;
+            MoveToEx(hDC, x, 0, IntPtr.Zero);
+            LineTo(hDC, x, Height);
+            MoveToEx(hDC, x+1, 0, IntPtr.Zero);
+            LineTo(hDC, x + 1, Height);
         }
 
-        private void DrawWaveform(IntPtr DC) {
-            int yOffset = 0;
+        private void DrawWaveform(IntPtr hDC) {
+            int x = 0;
             for (int i = 0; i < _buffer.Length; i++) {
-                if (yOffset > Width) return;
+                if (x > Width) return;
 
                 // Byte 255 fills the full height, and the line is centred vertically.
-                int height = (int)((Height) * (_buffer[i] / 255.0f));
+                int height = (int)(Height * (_buffer[i] / 255.0f));
                 int y1 = Height / 2 + 1 - height / 2;
                 int y2 = Height / 2 - 1 + height / 2;
 
-                MoveToEx(DC, yOffset, y1, IntPtr.Zero);
-                LineTo(DC, yOffset, y2);
-                yOffset += 1;
+                MoveToEx(hDC, x, y1, IntPtr.Zero);
+                LineTo(hDC, x, y2);
+                x += 1;
             }
         }
 
-        internal void LoadWaveform(string _fileName) {
+        internal void LoadWaveform(string fileName) {
             // The waveform data sits next to the audio file under the same name with a .wd
             // extension.
-            string wfFile = Path.ChangeExtension(_fileName, ".wd");
+            string wfFile = Path.ChangeExtension(fileName, ".wd");
             _arrayOffset = 0;
             if (!File.Exists(wfFile)) {
                 Array.Clear(_buffer, 0, _buffer.Length - 1);
@@ -151,19 +151,19 @@ namespace Pribenix.MicroRecorder.Controls {
         }
 
         private void DoDownscale(float scale) {
-            // Each source byte fills 1/scale pixels; the fractional parts add up in frac_wf and
+            // Each source byte fills 1/scale pixels; the fractional parts add up in carry and
             // give an extra pixel once they reach a whole one. Pixels past the buffer are not kept.
-            int fixed_wf = (int)(1f / scale);
-            float frac_wf = 0;
+            int whole = (int)(1f / scale);
+            float carry = 0;
             int j=0;
             for (int i = 0; i < _waveform.Length; i++) {
-                frac_wf += (1f / scale) % 1f;
-                for (int k = j; k < j+fixed_wf+(int)frac_wf; k++) {
+                carry += (1f / scale) % 1f;
+                for (int k = j; k < j+whole+(int)carry; k++) {
                     if (k < Math.Min(Width, _buffer.Length))
                         _buffer[k] = _waveform[i];
                 }
-                j+= fixed_wf + (int)frac_wf;
-                if (frac_wf >= 1) frac_wf %= 1f;
+                j+= whole + (int)carry;
+                if (carry >= 1) carry %= 1f;
                 
             }
         }
@@ -172,24 +172,24 @@ namespace Pribenix.MicroRecorder.Controls {
             // Each pixel averages the whole part of scale in source bytes, plus one extra byte
             // whenever the fractional carry reaches 1; for example, a scale of 2.5 alternates 2
             // and 3 bytes. Pixels past the buffer are not kept.
-            int fixed_wf = (int)(scale - (scale % 1f));
-            float frac_wf = 0;
+            int whole = (int)(scale - (scale % 1f));
+            float carry = 0;
             int j = 0;
             for (int i = 0; i < Math.Min(Width, _buffer.Length); i++) {
-                float c = 0;
-                frac_wf += scale % 1f;
-                int cc0 = 0;
-                for (int k = j; k < j + fixed_wf + (int)frac_wf; k++) {
+                float sum = 0;
+                carry += scale % 1f;
+                int count = 0;
+                for (int k = j; k < j + whole + (int)carry; k++) {
                     if (k < _waveform.Length) {
-                        c += _waveform[k];
-                        cc0++;
+                        sum += _waveform[k];
+                        count++;
                     }
                 }
-                j += fixed_wf + (int)frac_wf;
-                // With no source bytes left in range, cc0 is 0 and c becomes NaN before the cast.
-                c /= cc0;
-                _buffer[i] = (byte)c;
-                if (frac_wf >= 1) frac_wf %= 1f;
+                j += whole + (int)carry;
+                // With no source bytes left in range, count is 0 and sum becomes NaN before the cast.
+                sum /= count;
+                _buffer[i] = (byte)sum;
+                if (carry >= 1) carry %= 1f;
 
             }
             
