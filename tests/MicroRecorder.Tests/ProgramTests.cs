@@ -12,7 +12,7 @@ namespace MicroRecorder.Tests
     public class ProgramTests
     {
         [Fact]
-        public void P1_StartShowsSavedCodesAndEarlierRecordings()
+        public void StartShowsSavedCodesAndEarlierRecordings()
         {
             Ui.Run(() =>
             {
@@ -81,7 +81,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P4_P6_StreamRecordingIsWrittenShownAndRenamedOnEnd()
+        public void StreamRecordingIsWrittenShownAndRenamedOnEnd()
         {
             Ui.Run(() =>
             {
@@ -129,7 +129,7 @@ namespace MicroRecorder.Tests
         }
     
         [Fact]
-        public void P2_CodesAreDigitsOnlySavedZeroPaddedAndLocked()
+        public void CodesAreDigitsOnlySavedZeroPaddedAndLocked()
         {
             Ui.Run(() =>
             {
@@ -210,7 +210,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P8_ExportCopiesTheChosenKindIntoACodesFolder()
+        public void ExportCopiesTheChosenKindIntoACodesFolder()
         {
             Ui.Run(() =>
             {
@@ -246,7 +246,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P9_LostDeviceKeepsTheAudioAndSaysSo()
+        public void LostDeviceKeepsTheAudioAndSaysSo()
         {
             Ui.Run(() =>
             {

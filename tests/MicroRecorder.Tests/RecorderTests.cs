@@ -42,7 +42,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P10_SavingProviderPassesAudioThroughAndSavesIt()
+        public void SavingProviderPassesAudioThroughAndSavesIt()
         {
             var file = Path.GetTempFileName();
             var format = new WaveFormat(16000, 16, 1);
@@ -64,7 +64,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P3_DeviceDialogTestsTheMicrophoneAndChecksBeforeBeginning()
+        public void DeviceDialogTestsTheMicrophoneAndChecksBeforeBeginning()
         {
             Ui.Run(() =>
             {
@@ -154,7 +154,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P5_AnswersAreRecordedPerParticipantBesideTheStream()
+        public void AnswersAreRecordedPerParticipantBesideTheStream()
         {
             Ui.Run(() =>
             {
@@ -229,7 +229,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P7_ARecordingFromTheListPlaysWithItsWaveformAndCursor()
+        public void ARecordingFromTheListPlaysWithItsWaveformAndCursor()
         {
             Ui.Run(() =>
             {
@@ -269,7 +269,7 @@ namespace MicroRecorder.Tests
         }
 
         [Fact]
-        public void P7_WaveformSpreadsItsPeaksOverThePanel()
+        public void WaveformSpreadsItsPeaksOverThePanel()
         {
             Ui.Run(() =>
             {

@@ -37,7 +37,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L1_WriterEncodesFileAndStreamInVbrAndAbr()
+        public void WriterEncodesFileAndStreamInVbrAndAbr()
         {
             var file = Path.GetTempFileName();
             try
@@ -82,7 +82,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L1_CreateVorbisFileEncodesAProvider()
+        public void CreateVorbisFileEncodesAProvider()
         {
             var file = Path.GetTempFileName();
             try
@@ -108,7 +108,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L2_TagsAreEditableUntilTheStreamStarts()
+        public void TagsAreEditableUntilTheStreamStarts()
         {
             using (var ogg = Encode(new WaveFormat(8000, 16, 1), Tone(8000, 1, 800), writer =>
             {
@@ -136,7 +136,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L3_ReaderDecodesFormatTagsLengthAndSamples()
+        public void ReaderDecodesFormatTagsLengthAndSamples()
         {
             var tone = Tone(44100, 2, 44100);
             using (var ogg = Encode(new VorbisWaveFormat(44100, 2, .4f), tone))
@@ -186,14 +186,14 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L3_ReaderRefusesInputThatIsNotOgg()
+        public void ReaderRefusesInputThatIsNotOgg()
         {
             var notOgg = new MemoryStream(Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
             Assert.Throws<ArgumentException>(() => new VorbisFileReader(notOgg));
         }
 
         [Fact]
-        public void L4_SeekSampleMovesTheDecodingPosition()
+        public void SeekSampleMovesTheDecodingPosition()
         {
             var rate = 44100;
             // A soft tone for the first half, a loud one for the second, over many pages.
@@ -217,7 +217,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L5_SampleConverterConvertsEveryWidthBothWays()
+        public void SampleConverterConvertsEveryWidthBothWays()
         {
             var floats = new[] { -1f, -0.5f, 0f, 0.25f, 1f };
             foreach (var format in new[] { new WaveFormat(8000, 8, 1), new WaveFormat(8000, 16, 1), new WaveFormat(8000, 24, 1), new WaveFormat(8000, 32, 1), WaveFormat.CreateIeeeFloatWaveFormat(8000, 1) })
@@ -233,7 +233,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L5_SampleConverterClampsAndChecksItsArguments()
+        public void SampleConverterClampsAndChecksItsArguments()
         {
             var pcm16 = new SampleConverter(new WaveFormat(8000, 16, 1));
             var bytes = new byte[4];
@@ -252,7 +252,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L6_RateMappingInterpolatesBitratesAndRefusesOutOfRange()
+        public void RateMappingInterpolatesBitratesAndRefusesOutOfRange()
         {
             // Between .4 (64000 x 2) and .5 (80000 x 2); the fraction is truncated.
             Assert.InRange(VorbisRateMapping.Bitrate(44100, 2, .45f), 143900, 144000);
@@ -271,7 +271,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L7_VorbisWaveFormatSerializesAndReadsBack()
+        public void VorbisWaveFormatSerializesAndReadsBack()
         {
             foreach (var format in new[] { new VorbisWaveFormat(32000, 2, .3f), new VorbisWaveFormat(44100, 1, 96000, 64000, 32000) })
             {
@@ -292,7 +292,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L8_FifosKeepOrderAcrossWrapAndGrowth()
+        public void FifosKeepOrderAcrossWrapAndGrowth()
         {
             var bytes = new ByteFifo();
             var output = new byte[10];
@@ -316,7 +316,7 @@ namespace OggVorbis.Tests
         }
 
         [Fact]
-        public void L8_SynconizedFifoWakesWaitersOnWriteAndStopWait()
+        public void SynconizedFifoWakesWaitersOnWriteAndStopWait()
         {
             var fifo = new SynconizedFifo();
             var available = -1;
